@@ -18,7 +18,6 @@ namespace BepInEx
     public class BepInDependency(string DependencyGUID, BepInDependency.DependencyFlags Flags) : Attribute
     {
         public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
-
         public string DependencyGUID { get; } = DependencyGUID;
         public DependencyFlags Flags { get; } = Flags;
     }
@@ -26,7 +25,6 @@ namespace BepInEx
     public class BaseUnityPlugin : UnityEngine.MonoBehaviour
     {
         protected BaseUnityPlugin() => Logger = new ManualLogSource(GetType().GetCustomAttribute<BepInPlugin>().Name);
-
         protected ManualLogSource Logger { get; }
     }
 
@@ -57,9 +55,7 @@ namespace BepInEx.Configuration
     public class ConfigEntry<T>(T defaultValue)
     {
         T typedValue = defaultValue;
-
         public event EventHandler SettingChanged;
-
         public T Value
         {
             get => typedValue;

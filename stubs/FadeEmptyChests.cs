@@ -20,7 +20,6 @@ namespace SSM24.FadeEmptyChests
         public float TargetFade = 0.25f, TargetBrightness = 0.5f;
         public float currentFade = 1f, currentBrightness = 1f;
         public bool lerpFinished;
-
         void Start()
         {
             foreach (var renderer in renderers)
@@ -30,7 +29,6 @@ namespace SSM24.FadeEmptyChests
             SceneCamera.onSceneCameraPreRender += OnSceneCameraPreRender;
             StartCoroutine(FadeOut());
         }
-
         IEnumerator FadeOut()
         {
             var duration = FadeEmptyChests.FadeOutTime.Value;
@@ -44,7 +42,6 @@ namespace SSM24.FadeEmptyChests
             currentBrightness = TargetBrightness;
             lerpFinished = true;
         }
-
         public void OnSceneCameraPreRender(SceneCamera camera)
         {
             for (int i = 0; i < renderers.Length; i++)
@@ -54,7 +51,6 @@ namespace SSM24.FadeEmptyChests
                     new Color(c.r * currentBrightness, c.g * currentBrightness, c.b * currentBrightness, c.a * currentFade);
             }
         }
-
         void OnDestroy() => SceneCamera.onSceneCameraPreRender -= OnSceneCameraPreRender;
     }
 }

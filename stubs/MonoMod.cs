@@ -14,13 +14,11 @@ namespace MonoMod.RuntimeDetour
         static readonly Dictionary<MethodBase, Delegate> hooks = new();
         // Set while a hook runs, so that its call to orig runs the original method.
         [ThreadStatic] static bool inHook;
-
         public Hook(MethodBase from, Delegate to)
         {
             hooks[from] = to;
             new Harmony("MonoMod.Hook." + to.Method.Name).Patch(from, prefix: new HarmonyMethod(typeof(Hook), nameof(Prefix)));
         }
-
         static bool Prefix(MethodBase __originalMethod, object __instance, object[] __args)
         {
             if (inHook)
@@ -47,13 +45,11 @@ namespace MonoMod.RuntimeDetour
     public class ILHook
     {
         static readonly Dictionary<MethodBase, ILContext.Manipulator> manipulators = new();
-
         public ILHook(MethodBase from, ILContext.Manipulator manipulator)
         {
             manipulators[from] = manipulator;
             new Harmony("MonoMod.ILHook." + manipulator.Method.Name).Patch(from, transpiler: new HarmonyMethod(typeof(ILHook), nameof(Transpiler)));
         }
-
         static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions, MethodBase original)
         {
             var il = new ILContext(original, instructions.ToList());
@@ -80,7 +76,6 @@ namespace MonoMod.Cil
             typeof(OpCodes).GetFields().Select(f => (OpCode)f.GetValue(null)).ToDictionary(o => o.Name);
         readonly List<CodeInstruction> instrs = context.Instrs;
         int index;
-
         public bool TryGotoNext(MoveType moveType, params Func<CodeInstruction, bool>[] predicates)
         {
             for (int i = index; i + predicates.Length <= instrs.Count; i++)
@@ -93,11 +88,9 @@ namespace MonoMod.Cil
             }
             return false;
         }
-
         // Mono.Cecil's opcode becomes System.Reflection.Emit's of the same name.
         public void Emit(Mono.Cecil.Cil.OpCode opcode, object operand = null) =>
             instrs.Insert(index++, new CodeInstruction(opCodes[opcode.Name], operand));
-
         public void EmitDelegate<T>(T cb) where T : Delegate => instrs.Insert(index++, CodeInstruction.CallClosure(cb));
     }
 
@@ -108,17 +101,12 @@ namespace MonoMod.Cil
             index = instr.opcode.Name.Split('.')[0] == opcode ? instr.LocalIndex() : -1;
             return index >= 0;
         }
-
         public static bool MatchLdloc(this CodeInstruction instr, out int index) => MatchLocal(instr, "ldloc", out index);
-
         public static bool MatchStloc(this CodeInstruction instr, out int index) => MatchLocal(instr, "stloc", out index);
-
         public static bool MatchLdfld<T>(this CodeInstruction instr, string name) =>
             instr.opcode == OpCodes.Ldfld && instr.operand is FieldInfo field && field.DeclaringType == typeof(T) && field.Name == name;
-
         public static bool MatchCallOrCallvirt<T>(this CodeInstruction instr, string name) =>
             instr.MatchCallOrCallvirt(out var method) && method.DeclaringType == typeof(T) && method.Name == name;
-
         public static bool MatchCallOrCallvirt(this CodeInstruction instr, out MethodBase method)
         {
             method = instr.opcode == OpCodes.Call || instr.opcode == OpCodes.Callvirt ? instr.operand as MethodBase : null;

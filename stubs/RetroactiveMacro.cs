@@ -21,7 +21,6 @@ namespace RetroactiveMacro
         public static bool enabled;
         // Each quality variant and the base equipment that it is made from.
         public static readonly Dictionary<EquipmentIndex, EquipmentIndex> baseOfVariant = new();
-
         public static EquipmentIndex GetBaseEquipmentIndex(EquipmentIndex index) => baseOfVariant.GetValueOrDefault(index, index);
     }
 }

@@ -14,18 +14,12 @@ namespace RoR2
 
     public static class DLC1Content
     {
-        public static class Equipment
-        {
-            public static readonly EquipmentDef MultiShopCard = new() { equipmentIndex = (EquipmentIndex)1 };
-        }
+        public static class Equipment { public static readonly EquipmentDef MultiShopCard = new() { equipmentIndex = (EquipmentIndex)1 }; }
     }
 
     public static class DLC2Content
     {
-        public static class Items
-        {
-            public static readonly ItemDef LowerPricedChests = new();
-        }
+        public static class Items { public static readonly ItemDef LowerPricedChests = new(); }
     }
 
     public static class InstanceTracker
@@ -40,7 +34,6 @@ namespace RoR2
         public bool saleStarCompatible;
         public UnityEvent onSetAvailable = new(), onSetUnavailable = new();
         bool isAvailable = true;
-
         public bool available
         {
             get => isAvailable;
@@ -54,7 +47,6 @@ namespace RoR2
                 (value ? onSetAvailable : onSetUnavailable).Invoke();
             }
         }
-
         void Awake() => InstanceTracker.GetInstancesList<PurchaseInteraction>().Add(this);
         void OnDestroy() => InstanceTracker.GetInstancesList<PurchaseInteraction>().Remove(this);
     }
@@ -86,7 +78,6 @@ namespace RoR2
         void Awake() => instance = this;
         void Start() => onRunStartGlobal?.Invoke(this);
         void Update() => fixedTime += Time.deltaTime;
-
         public struct FixedTimeStamp
         {
             public float t;
@@ -109,17 +100,13 @@ namespace RoR2
         readonly Dictionary<ItemDef, int> items = new();
         readonly Dictionary<(uint, uint), EquipmentState> equipment = new();
         uint slots, sets;
-
         public int GetItemCountEffective(ItemDef item) => items.GetValueOrDefault(item);
-
         public void GiveItem(ItemDef item, int count = 1)
         {
             items[item] = GetItemCountEffective(item) + count;
             onInventoryChangedGlobal?.Invoke(this);
         }
-
         public void RemoveItem(ItemDef item, int count = 1) => GiveItem(item, -count);
-
         // Grows the grid of slots and sets as needed.
         public void SetEquipment(EquipmentState state, uint slot, uint set)
         {
@@ -128,10 +115,8 @@ namespace RoR2
             sets = Math.Max(sets, set + 1);
             onInventoryChangedGlobal?.Invoke(this);
         }
-
         public uint GetEquipmentSlotCount() => slots;
         public uint GetEquipmentSetCount() => sets;
-
         public EquipmentState GetEquipment(ref EquipmentLocation location) =>
             equipment.GetValueOrDefault((location.slot, location.set), new() { equipmentIndex = EquipmentIndex.None });
     }

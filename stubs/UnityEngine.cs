@@ -9,7 +9,6 @@ namespace UnityEngine
     public class Object
     {
         bool destroyed;
-
         public static implicit operator bool(Object o) => o is not null && !o.destroyed;
         public static void Destroy(Object o)
         {
@@ -20,7 +19,6 @@ namespace UnityEngine
                 component.Send("OnDestroy");
             }
         }
-
         // Calls a message such as Awake or Update, as the engine does, whatever its access.
         internal void Send(string message) =>
             GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(this, null);
@@ -29,10 +27,8 @@ namespace UnityEngine
     public class GameObject : Object
     {
         internal readonly List<Component> components = new();
-
         public GameObject() => transform = AddComponent<Transform>();
         public Transform transform { get; }
-
         public T AddComponent<T>() where T : Component, new()
         {
             var component = new T { gameObject = this };
@@ -44,7 +40,6 @@ namespace UnityEngine
             component.Send("Awake");
             return component;
         }
-
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
     }
 
@@ -68,7 +63,6 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> live = new();
         internal bool started;
         readonly List<IEnumerator> coroutines = new();
-
         // Runs to the first yield at once, as the engine does.
         public void StartCoroutine(IEnumerator routine)
         {
@@ -77,7 +71,6 @@ namespace UnityEngine
                 coroutines.Add(routine);
             }
         }
-
         public void StopAllCoroutines() => coroutines.Clear();
         internal void StepCoroutines() => coroutines.RemoveAll(routine => !routine.MoveNext());
     }
@@ -93,7 +86,6 @@ namespace UnityEngine
             Each(b => true, b => b.StepCoroutines());
             Each(b => b.enabled, b => b.Send("OnPreRender"));
         }
-
         static void Each(System.Func<MonoBehaviour, bool> when, System.Action<MonoBehaviour> action)
         {
             MonoBehaviour.live.RemoveAll(b => !b);
@@ -130,7 +122,6 @@ namespace UnityEngine
         public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
         public static float MoveTowards(float current, float target, float maxDelta) =>
             System.Math.Abs(target - current) <= maxDelta ? target : current + System.Math.Sign(target - current) * maxDelta;
-
         public static float SmoothStep(float from, float to, float t)
         {
             t = Clamp01(t);
@@ -147,7 +138,6 @@ namespace UnityEngine.Events
     public class UnityEvent
     {
         event UnityAction calls;
-
         public void AddListener(UnityAction call) => calls += call;
         public void Invoke() => calls?.Invoke();
     }

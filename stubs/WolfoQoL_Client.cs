@@ -10,7 +10,6 @@ namespace WolfoQoL_Client
     {
         // Whether a target glows for a body in Sale Star range.
         public static Func<CharacterBody, GameObject, bool> saleStarGlow;
-
         public static void BiggerSaleStarRange() => saleStarGlow = (body, target) =>
         {
             var purchase = target.GetComponent<PurchaseInteraction>();
