@@ -11,12 +11,13 @@ namespace MonoMod.RuntimeDetour
 {
     public class Hook
     {
-        static readonly Dictionary<MethodBase, Delegate> hooks = new();
+        // Each hooked method's hook, with the orig delegate that is handed to it.
+        static readonly Dictionary<MethodBase, (Delegate to, Delegate orig)> hooks = new();
         // Set while a hook runs, so that its call to orig runs the original method.
         [ThreadStatic] static bool inHook;
         public Hook(MethodBase from, Delegate to)
         {
-            hooks[from] = to;
+            hooks[from] = (to, Delegate.CreateDelegate(to.Method.GetParameters()[0].ParameterType, (MethodInfo)from));
             new Harmony("MonoMod.Hook." + to.Method.Name).Patch(from, prefix: new HarmonyMethod(typeof(Hook), nameof(Prefix)));
         }
         static bool Prefix(MethodBase __originalMethod, object __instance, object[] __args)
@@ -26,8 +27,7 @@ namespace MonoMod.RuntimeDetour
                 inHook = false;
                 return true;
             }
-            var to = hooks[__originalMethod];
-            var orig = Delegate.CreateDelegate(to.Method.GetParameters()[0].ParameterType, (MethodInfo)__originalMethod);
+            var (to, orig) = hooks[__originalMethod];
             var args = __originalMethod.IsStatic ? __args : __args.Prepend(__instance);
             inHook = true;
             try

@@ -81,6 +81,7 @@ namespace UnityEngine
         public static void Frame(float deltaTime)
         {
             Time.deltaTime = deltaTime;
+            MonoBehaviour.live.RemoveAll(b => !b);
             Each(b => b.enabled && !b.started, b => { b.started = true; b.Send("Start"); });
             Each(b => b.enabled, b => b.Send("Update"));
             Each(b => true, b => b.StepCoroutines());
@@ -88,7 +89,6 @@ namespace UnityEngine
         }
         static void Each(System.Func<MonoBehaviour, bool> when, System.Action<MonoBehaviour> action)
         {
-            MonoBehaviour.live.RemoveAll(b => !b);
             foreach (var behaviour in MonoBehaviour.live.ToList())
             {
                 if (behaviour && when(behaviour))
