@@ -21,7 +21,7 @@ public class Scene
     {
         foreach (var guid in new[] { "com.SSM24.FadeEmptyChests", "Onyx.RetroactiveMacro", "Wolfo.WolfoQoL_Client", RetroactiveFadePlugin.PluginGUID })
         {
-            Chainloader.PluginInfos[guid] = new PluginInfo { Metadata = new BepInPlugin(guid, guid.Split('.')[1], "1.0.0") };
+            Chainloader.PluginInfos[guid] = new PluginInfo();
         }
         VisualsMisc.BiggerSaleStarRange();
         new GameObject().AddComponent<RetroactiveFadePlugin>();

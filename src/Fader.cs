@@ -139,7 +139,7 @@ namespace RetroactiveFade
                         return;
                     }
 
-                    SetFade(FullAlpha, FullAlpha);
+                    SetFade(fade.TargetFade, fade.TargetBrightness);
                     return;
                 }
 

@@ -28,10 +28,7 @@ namespace BepInEx
         protected ManualLogSource Logger { get; }
     }
 
-    public class PluginInfo
-    {
-        public BepInPlugin Metadata;
-    }
+    public class PluginInfo { }
 }
 
 namespace BepInEx.Bootstrap

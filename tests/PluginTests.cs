@@ -55,6 +55,14 @@ public class PluginTests
         scene.inventory.RemoveItem(saleStar);
         Settle();
         Assert.True(Faded(scene.saleStarModel));
+        // With no colours recorded, unfading holds faded.
+        var next = new Scene();
+        Settle();
+        var fade = next.saleStarModel.GetComponent<FadeObject>();
+        (fade.renderers, fade.originalColors) = (new Renderer[0], new());
+        next.inventory.GiveItem(saleStar);
+        Scene.Frames(1);
+        Assert.Equal(fade.TargetFade, fade.currentFade);
     }
 
     [Fact]
