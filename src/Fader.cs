@@ -1,5 +1,3 @@
-using HarmonyLib;
-using MonoMod.RuntimeDetour;
 using RoR2;
 using RetroactiveMacro;
 using SSM24.FadeEmptyChests;

@@ -1,5 +1,4 @@
 using BepInEx;
-using BepInEx.Bootstrap;
 using BepInEx.Logging;
 using HarmonyLib;
 using MonoMod.RuntimeDetour;
@@ -54,7 +53,7 @@ namespace RetroactiveFade
             {
                 // Emptying renderers first keeps the dropped FadeObject from touching materials
                 // that the bound one manages.
-                self.renderers = System.Array.Empty<UnityEngine.Renderer>();
+                self.renderers = Array.Empty<UnityEngine.Renderer>();
                 UnityEngine.Object.Destroy(self);
                 fader.Refresh();
                 return;
